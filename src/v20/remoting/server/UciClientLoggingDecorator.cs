@@ -1,12 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Remoting;
-using UCI.NET;
 using log4net;
 using de.cyteren.integration.uci.net.v21.remoting.commons;
 using Cyteren.Integration.Uci.V20.Client;
 using Cyteren.Validate;
-using UCPValidate.ValidateUtils;
 
 namespace de.cyteren.integration.uci.net.v20.remoting.server
 {
@@ -14,7 +12,7 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server
 	/// Decorator for UCI clients which logs all method calls from UCI.NET Remoting to the
 	/// decorated UCI Proxy.
 	/// </summary>
-	public class UciClientLoggingDecorator : UciClientDecorator
+	public class UciClientLoggingDecorator : UciClientDecorator, UciClient
 	{
 		private UciClient uciClient;
 		

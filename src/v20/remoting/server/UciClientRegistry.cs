@@ -5,8 +5,6 @@ using System.Runtime.Remoting;
 
 using Cyteren.Integration.Uci.V20.Client;
 using Cyteren.Integration.Uci.V20.Server;
-using Cyteren.Integration.Uci.V20.Entities;
-using Cyteren.Integration.Uci.V20.Events;
 
 using de.cyteren.integration.uci.net.v21.remoting.commons;
 using de.cyteren.integration.uci.net.v21.remoting.server;

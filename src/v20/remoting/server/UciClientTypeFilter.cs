@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Remoting;
-using UCI.NET;
 using Cyteren.Validate;
 using Cyteren.Integration.Uci.V20.Client;
 
@@ -11,7 +10,7 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server
 	/// Decorator for UCI clients which passes method calls from UCI.NET Remoting to the
 	/// decorated UCI Proxy only in case the UCI Proxy implements a specific client interface.
 	/// </summary>
-	public class UciClientTypeFilter : UciClientDecorator
+	public class UciClientTypeFilter : UciClientDecorator, UciClient
 	{
 		private UciClient uciClient;
 		

@@ -97,7 +97,7 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server {
 				properties["exclusiveAddressUse"] = false;
 				
 				IpcChannel ipcChannel = new IpcChannel(properties,clientSinkProvider,serverSinkProvider);
-				ChannelServices.RegisterChannel(ipcChannel, true);
+				ChannelServices.RegisterChannel(ipcChannel, (object)ipcChannel is ISecurableChannel);
 				
 				this.clientIpcChannel = ipcChannel;
 				log.InfoFormat("RegisterClientChannel: UCI.NET 2.0 client IPC channel at port {0} successfully registered", properties["portName"]);
@@ -125,7 +125,7 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server {
 				properties["exclusiveAddressUse"] = false;
 				
 				IpcChannel ipcChannel = new IpcChannel(properties, clientSinkProvider, serverSinkProvider);
-				ChannelServices.RegisterChannel(ipcChannel, true);
+				ChannelServices.RegisterChannel(ipcChannel, (object)ipcChannel is ISecurableChannel);
 
 				this.tspIpcChannel = ipcChannel;
 				log.InfoFormat("RegisterTspChannel: UCI.NET 2.0 TSP IPC channel at port {0} successfully registered", properties["portName"]);

@@ -46,6 +46,14 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
 				log.Fatal("Main: Could not start program due to unexpected exception.", e);
 				return 2;
 			}
+			finally
+			{
+				// A start that failed half way leaves the services running; stop them before exit.
+				if (program != null)
+				{
+					program.Stop();
+				}
+			}
 
 			return 0;
 		}

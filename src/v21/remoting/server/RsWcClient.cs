@@ -9,7 +9,6 @@ using System.Security;
 using System.Runtime.Remoting;
 using de.cyteren.integration.uci.net.v21.client;
 using de.cyteren.integration.uci.net.v21.client.events;
-using UCI.Protocol.Obj.UCP;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 
@@ -117,7 +116,7 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
 
 				// Create an IPCChannel and register it...
 				IpcChannel ipcChannel = new IpcChannel(ipcChannelProperties, new BinaryClientFormatterSinkProvider(), new BinaryServerFormatterSinkProvider());
-				ChannelServices.RegisterChannel(ipcChannel, true);
+				ChannelServices.RegisterChannel(ipcChannel, (object)ipcChannel is ISecurableChannel);
 				this.channel = ipcChannel;
 
 				log.InfoFormat("RegisterChannel: UCI.NET IPC channel to Registry Service at port {0} successfully registered", ipcChannelProperties["portName"]);

@@ -1,6 +1,5 @@
 using log4net;
 
-using UCI.Net;
 
 using Cyteren.Validate;
 

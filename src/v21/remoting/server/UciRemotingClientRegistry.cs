@@ -8,7 +8,6 @@ using System.Security.Principal;
 
 using log4net;
 
-using UCI.Net;
 
 using Cyteren.Validate;
 

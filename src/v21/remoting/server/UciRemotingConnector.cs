@@ -89,7 +89,7 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
                 properties["authorizedGroup"] = accountAuthenticatedUser.Value;
                 properties["exclusiveAddressUse"] = false;
                 IpcChannel ipcChannel = new IpcChannel(properties, clientFormatter, serverFormatter);
-                ChannelServices.RegisterChannel(ipcChannel, true);
+                ChannelServices.RegisterChannel(ipcChannel, (object)ipcChannel is ISecurableChannel);
                 clientIpcChannel = ipcChannel;
 
                 log.InfoFormat("RegisterClientChannel: UCI.NET client IPC channel at port {0} successfully registered", properties["portName"]);

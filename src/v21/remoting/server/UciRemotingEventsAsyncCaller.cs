@@ -4,7 +4,6 @@ using log4net;
 
 using Cyteren.Validate;
 
-using UCI.Net;
 
 using de.cyteren.integration.uci.net.v21.client.events;
 using de.cyteren.integration.uci.net.v21.remoting.commons;

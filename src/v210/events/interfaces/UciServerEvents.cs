@@ -1,0 +1,6 @@
+namespace de.cyteren.integration.uci.net.v210.events.interfaces
+{
+	public interface UciServerEvents : UciCommunicationCallEvents, UciCommunicationFaxEvents
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace de.cyteren.integration.uci.net.v210.remoting.events.interfaces
+{
+	public interface UciRemotingConnectionEvents
+	{
+		void ReceiveConnectionState(bool connectionAvailable);
+	}
+}
