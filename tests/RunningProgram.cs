@@ -21,26 +21,62 @@ namespace Backend.Tests
 
 		internal const string Cyteren = "cyteren-server.exe";
 
+		internal const string TspRegistry = "tsp-registry-service.exe";
+
 		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
 		private readonly Process process;
 
+		private readonly string program;
+
 		private readonly List<string> lines = new List<string>();
 
-		internal RunningProgram(string program, params object[] arguments)
+		internal RunningProgram(string program, params object[] arguments) : this(false, null, program, arguments)
 		{
+		}
+
+		/// <summary>
+		/// Runs the program on a terminal (through script), so that Interrupt is a Ctrl+C, with the
+		/// given folder as its machine registry.
+		/// </summary>
+		private RunningProgram(bool onTerminal, string registryPath, string program, object[] arguments)
+		{
+			this.program = program;
 			string folder = AppDomain.CurrentDomain.BaseDirectory;
-			ProcessStartInfo startInfo = new ProcessStartInfo("mono", string.Join(" ",
-				new object[] { Path.Combine(folder, program) }.Concat(arguments).Select(argument => "\"" + argument + "\"")))
+			string command = string.Join(" ", new object[] { Path.Combine(folder, program) }.Concat(arguments).Select(argument => "'" + argument + "'"));
+			ProcessStartInfo startInfo = onTerminal ? new ProcessStartInfo("script", "-qfc \"mono " + command + "\" /dev/null")
+				: new ProcessStartInfo("mono", command);
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardInput = true;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.RedirectStandardError = true;
+			startInfo.WorkingDirectory = folder;
+			if (registryPath != null)
 			{
-				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = folder
-			};
+				startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryPath;
+			}
 			process = new Process { StartInfo = startInfo };
 			process.OutputDataReceived += (sender, e) => Add(e.Data);
 			process.ErrorDataReceived += (sender, e) => Add(e.Data);
 			process.Start();
 			process.BeginOutputReadLine();
 			process.BeginErrorReadLine();
+		}
+
+		internal static RunningProgram OnTerminal(string registryPath, string program, params object[] arguments)
+		{
+			return new RunningProgram(true, registryPath, program, arguments);
+		}
+
+		/// <summary>Sends Ctrl+C to the program run on a terminal.</summary>
+		internal void Interrupt()
+		{
+			// Mono's console takes Ctrl+C only once it has started: answer its cursor position
+			// query as a terminal does and give it a moment.
+			process.StandardInput.Write("\x1b[1;1R");
+			process.StandardInput.Flush();
+			Thread.Sleep(2000);
+			Process.Start("pkill", "-INT -f \"^mono .*" + program + "\"").WaitForExit();
 		}
 
 		internal string Output
@@ -86,6 +122,8 @@ namespace Backend.Tests
 
 		public void Dispose()
 		{
+			// A program run on a terminal is not the child of the process started.
+			Process.Start("pkill", "-KILL -f \"^mono .*" + program + "\"").WaitForExit();
 			if (!process.HasExited)
 			{
 				process.Kill();

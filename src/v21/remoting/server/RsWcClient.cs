@@ -75,7 +75,9 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
 				if(initialized)
 				{
 					log.Debug("Close: Closing communication with TSP Registry Service.");
-					UnregisterClient();
+					// ClearUciService has already unregistered and cleared the client.
+					if(this.client != null)
+						UnregisterClient();
 					ClearProxy();
 					UnregisterChannel();
 				}
