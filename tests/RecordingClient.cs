@@ -7,6 +7,7 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
 using System.Threading;
 using Cyteren.Integration.Uci.V20.Client;
+using de.cyteren.integration.uci.net.v210.filetransfer;
 using de.cyteren.integration.uci.net.v210.remoting;
 using Xunit;
 
@@ -14,11 +15,29 @@ namespace Backend.Tests
 {
 	/// <summary>
 	/// A remoting client of both versions, as a client program makes it: it records each event it
-	/// gets over its own IPC channel.
+	/// gets over its own IPC channel, and a failing one then throws.
 	/// </summary>
-	internal class RecordingClient : MarshalByRefObject, UciRemotingClient, UciClient
+	internal class RecordingClient : MarshalByRefObject, UciRemotingClient, UciClient, FiletransferEventListener
 	{
 		private readonly List<string> events = new List<string>();
+
+		private readonly bool failing;
+
+		internal RecordingClient(bool failing = false)
+		{
+			this.failing = failing;
+		}
+
+		internal string Events
+		{
+			get
+			{
+				lock (events)
+				{
+					return string.Join(", ", events);
+				}
+			}
+		}
 
 		private static bool channelRegistered;
 
@@ -90,6 +109,27 @@ namespace Backend.Tests
 				events.Add(text);
 				Monitor.PulseAll(events);
 			}
+			if (failing)
+			{
+				throw new InvalidOperationException("This client fails on events.");
+			}
+		}
+	}
+
+	/// <summary>A 2.0 client that implements only the connection interface.</summary>
+	internal class ConnectionOnlyClient : MarshalByRefObject, UciClientConnection
+	{
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+
+		public void ReceiveServiceState(bool serviceAvailable)
+		{
+		}
+
+		public void Reset()
+		{
 		}
 	}
 }

@@ -113,6 +113,17 @@ namespace Backend.Tests
 			}
 		}
 
+		/// <summary>Waits until the condition holds.</summary>
+		internal static void WaitUntil(Func<bool> condition, string what)
+		{
+			DateTime end = DateTime.Now + Timeout;
+			while (!condition())
+			{
+				Assert.True(DateTime.Now < end, "Waited in vain until " + what);
+				Thread.Sleep(200);
+			}
+		}
+
 		internal int WaitForExit()
 		{
 			Assert.True(process.WaitForExit((int)Timeout.TotalMilliseconds), "Did not end:\n" + Output);

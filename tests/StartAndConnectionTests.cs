@@ -1,5 +1,6 @@
 using Cyteren.Integration.Uci.V20;
 using Cyteren.Integration.Uci.V20.Server;
+using de.cyteren.integration.uci.net.v210;
 using de.cyteren.integration.uci.net.v210.remoting;
 using Xunit;
 
@@ -49,6 +50,7 @@ namespace Backend.Tests
 					client.WaitFor("service False");
 					Assert.False(server21.GetConnectionState());
 					Assert.False(server20.GetServiceState());
+					Assert.Throws<UciNotConnectedException>(() => server21.GetPhoneIds());
 
 					cyteren = new RunningProgram(RunningProgram.Cyteren, port, "cyteren.data");
 					client.WaitFor("connection True");
