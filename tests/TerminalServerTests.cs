@@ -54,6 +54,8 @@ namespace Backend.Tests
 						Assert.Contains("Starting in standard TSP mode", server.Output);
 						Assert.DoesNotContain("RegisterClient", registry.Output);
 					}
+					server.WaitForExit();
+					Assert.DoesNotContain("UNHANDLED EXCEPTION", server.Output);
 				}
 			}
 		}
