@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
@@ -25,9 +26,11 @@ namespace Backend.Tests
 
 		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
-		private readonly Process process;
+		private const int SigInt = 2;
 
-		private readonly string program;
+		private const int SigKill = 9;
+
+		private readonly Process process;
 
 		private readonly List<string> lines = new List<string>();
 
@@ -41,10 +44,9 @@ namespace Backend.Tests
 		/// </summary>
 		private RunningProgram(bool onTerminal, string registryPath, string program, object[] arguments)
 		{
-			this.program = program;
 			string folder = AppDomain.CurrentDomain.BaseDirectory;
 			string command = string.Join(" ", new object[] { Path.Combine(folder, program) }.Concat(arguments).Select(argument => "'" + argument + "'"));
-			ProcessStartInfo startInfo = onTerminal ? new ProcessStartInfo("script", "-qfc \"mono " + command + "\" /dev/null")
+			ProcessStartInfo startInfo = onTerminal ? new ProcessStartInfo("script", "-qefc \"exec mono " + command + "\" /dev/null")
 				: new ProcessStartInfo("mono", command);
 			startInfo.UseShellExecute = false;
 			startInfo.RedirectStandardInput = true;
@@ -76,7 +78,7 @@ namespace Backend.Tests
 			process.StandardInput.Write("\x1b[1;1R");
 			process.StandardInput.Flush();
 			Thread.Sleep(2000);
-			Process.Start("pkill", "-INT -f \"^mono .*" + program + "\"").WaitForExit();
+			SignalChildren(SigInt);
 		}
 
 		internal string Output
@@ -133,13 +135,28 @@ namespace Backend.Tests
 
 		public void Dispose()
 		{
-			// A program run on a terminal is not the child of the process started.
-			Process.Start("pkill", "-KILL -f \"^mono .*" + program + "\"").WaitForExit();
 			if (!process.HasExited)
 			{
+				SignalChildren(SigKill);
 				process.Kill();
 			}
 			process.WaitForExit();
+		}
+
+		[DllImport("libc")]
+		private static extern int kill(int pid, int signal);
+
+		/// <summary>
+		/// Signals the children of the process started, by their process id: the program that script
+		/// runs (through exec, so it is script's own child).
+		/// </summary>
+		private void SignalChildren(int signal)
+		{
+			string children = string.Format("/proc/{0}/task/{0}/children", process.Id);
+			foreach (string id in (File.Exists(children) ? File.ReadAllText(children) : "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				kill(int.Parse(id), signal);
+			}
 		}
 
 		private void Add(string line)

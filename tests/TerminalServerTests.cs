@@ -6,12 +6,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-	public class TerminalServerTests
+	public class TerminalServerTests : IDisposable
 	{
-		/// <summary>A machine registry for Mono, with Terminal Server mode set or not.</summary>
-		private static string Registry(bool terminalServerMode)
+		private readonly string path = Path.Combine(Path.GetTempPath(), "cyteren-registry-" + Guid.NewGuid());
+
+		/// <summary>This test's machine registry for Mono, with Terminal Server mode set or not.</summary>
+		private string Registry(bool terminalServerMode)
 		{
-			string path = Path.Combine(Path.GetTempPath(), "cyteren-registry-" + Guid.NewGuid());
 			string key = Path.Combine(path, "LocalMachine", "software", "cyteren", "tsp");
 			Directory.CreateDirectory(key);
 			if (terminalServerMode)
@@ -20,6 +21,11 @@ namespace Backend.Tests
 					"<values><value name=\"TerminalServerMode\" type=\"bytearray\">AQ==</value></values>");
 			}
 			return path;
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(path, true);
 		}
 
 		[Theory]
@@ -54,7 +60,7 @@ namespace Backend.Tests
 						Assert.Contains("Starting in standard TSP mode", server.Output);
 						Assert.DoesNotContain("RegisterClient", registry.Output);
 					}
-					server.WaitForExit();
+					Assert.Equal(0, server.WaitForExit());
 					Assert.DoesNotContain("UNHANDLED EXCEPTION", server.Output);
 				}
 			}

@@ -262,7 +262,7 @@ namespace Cyteren.StandIn
 			}
 			if (string.IsNullOrEmpty(callId))
 			{
-				callId = "call-" + NextId();
+				callId = NewId("call-");
 			}
 			Dictionary<string, object> call = new Dictionary<string, object>
 			{
@@ -299,7 +299,7 @@ namespace Cyteren.StandIn
 			{
 				if (string.IsNullOrEmpty(faxId))
 				{
-					faxId = "fax-" + NextId();
+					faxId = NewId("fax-");
 				}
 				Dictionary<string, object> fax = new Dictionary<string, object>
 				{
@@ -395,9 +395,16 @@ namespace Cyteren.StandIn
 			}
 		}
 
-		private int NextId()
+		/// <summary>The prefix and the next number that no call, fax or entry holds as its id yet.</summary>
+		private string NewId(string prefix)
 		{
-			return Interlocked.Increment(ref lastId);
+			string id;
+			do
+			{
+				id = prefix + Interlocked.Increment(ref lastId);
+			}
+			while (activeCalls.ContainsKey(id) || faxes.ContainsKey(id) || entries.Values.Any(list => list.Any(entry => Equals(Value(entry, "id"), id))));
+			return id;
 		}
 
 		private static object Value(IDictionary<string, object> entry, string property)

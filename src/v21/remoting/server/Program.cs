@@ -75,8 +75,9 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
 		/// Runs when Ctrl+C is pressed. It stops the controller and then wakes WaitForShutdown, so
 		/// Main returns 0.
 		/// </summary>
-		private static void OnExitEvent(Object sender, EventArgs e)
+		private static void OnExitEvent(Object sender, ConsoleCancelEventArgs e)
 		{
+			e.Cancel = true;
 			lock (program)
 			{
 				program.Stop();
