@@ -23,9 +23,13 @@ namespace Backend.Tests
 
 		private readonly bool failing;
 
-		internal RecordingClient(bool failing = false)
+		/// <summary>1 while the first event is still to be taken a second late, as by a busy client.</summary>
+		private int slowFirst;
+
+		internal RecordingClient(bool failing = false, bool slowFirst = false)
 		{
 			this.failing = failing;
+			this.slowFirst = slowFirst ? 1 : 0;
 		}
 
 		internal string Events
@@ -104,6 +108,10 @@ namespace Backend.Tests
 
 		private void Add(string text)
 		{
+			if (Interlocked.Exchange(ref slowFirst, 0) == 1)
+			{
+				Thread.Sleep(1000);
+			}
 			lock (events)
 			{
 				events.Add(text);

@@ -170,6 +170,15 @@ namespace Backend.Tests
 			first.WaitFor("call " + callId + " ended");
 			Assert.True(server.KeepAlive(first));
 			server.DetachClient(first);
+
+			// A busy client still gets the states of one call in the order they came.
+			RecordingClient slow = new RecordingClient(slowFirst: true);
+			Assert.True(server.AttachClient(slow));
+			callId = server.PlaceCallWithPhone("+4930128", "phone-1", "");
+			Assert.True(server.HangupCall(callId));
+			slow.WaitFor("call " + callId + " ended");
+			Assert.Equal("call " + callId + " connected, call " + callId + " ended", slow.Events);
+			server.DetachClient(slow);
 		}
 
 		[Fact]

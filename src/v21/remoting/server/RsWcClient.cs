@@ -102,7 +102,7 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
 		{
 			try
 			{
-				WindowsIdentity.GetCurrent();
+				WindowsIdentity.GetCurrent().Dispose();
 
 				// get Windows User Account by using the global Windows - well known security identifier for "NT AUTHORITY\Authenticated Users",
 				// via .NET SecurityIdentifier, which is language independent
@@ -203,17 +203,24 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
 
 		private void ReceiveConnectionState(bool connectionState)
 		{
-			if(connectionState)
-				RegisterClient();
+			lock(this)
+			{
+				// ClearUciService may have cleared the client before this event came.
+				if(connectionState && this.client != null)
+					RegisterClient();
+			}
 		}
 
 		private void CreateClientInformation(string loginId)
 		{
-			this.client = new WinClientInformation(
-					UciServerConstants.IpcPortToClient,
-					WindowsIdentity.GetCurrent().Name,
-					loginId
-			);
+			using(WindowsIdentity identity = WindowsIdentity.GetCurrent())
+			{
+				this.client = new WinClientInformation(
+						UciServerConstants.IpcPortToClient,
+						identity.Name,
+						loginId
+				);
+			}
 		}
 
 		private void ClearClientInformation()

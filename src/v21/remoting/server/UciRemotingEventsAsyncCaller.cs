@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 using log4net;
 
@@ -22,6 +24,9 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server {
 		
 		private UciRemotingClient uciRemotingClient;
 		
+		// the last event queued for this client; each new one runs after it
+		private Task lastEvent = Task.FromResult(true);
+		
 				
 		public UciRemotingClient DecoratedClient {
 			get {
@@ -39,17 +44,27 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server {
 		
 		public void ReceiveConnectionState(bool connectionAvailable) {
 			ReceiveConnectionStateDlg caller = new ReceiveConnectionStateDlg(uciRemotingClient.ReceiveConnectionState);
-			caller.BeginInvoke(connectionAvailable, null, null);
+			InvokeInOrder(delegate { caller(connectionAvailable); });
 		}
 
 		public void ReceiveCallState(IDictionary<string, object> callProperties) {
 			ReceiveCallStateDlg caller = new ReceiveCallStateDlg(uciRemotingClient.ReceiveCallState);
-			caller.BeginInvoke(callProperties, null, null);
+			InvokeInOrder(delegate { caller(callProperties); });
 		}
 
 		public void ReceiveFaxState(IDictionary<string, object> faxProperties) {
 			ReceiveFaxStateDlg caller = new ReceiveFaxStateDlg(uciRemotingClient.ReceiveFaxState);
-			caller.BeginInvoke(faxProperties, null, null);
+			InvokeInOrder(delegate { caller(faxProperties); });
+		}
+
+		/// <summary>
+		/// Runs the call on a pool thread once this client's earlier events are done, so the
+		/// server doesn't wait for the client and the client gets its events in order.
+		/// </summary>
+		private void InvokeInOrder(Action call) {
+			lock (this) {
+				lastEvent = lastEvent.ContinueWith(delegate { call(); }, TaskScheduler.Default);
+			}
 		}
 	}
 }
