@@ -18,10 +18,9 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server
 		/// </summary>
 		public UciServerObject()
 		{
-			UciRemoting20Service uciRemotingService = UciRemoting20Service.Instance;
 			// No null check here, so a service without a server surfaces only when the first call
 			// is forwarded.
-			this.uciServer = uciRemotingService.UciServer;
+			this.uciServer = UciRemoting20Service.Instance.UciServer;
 		}
 
 		public System.Collections.Generic.IList<string> GetCallIds()

@@ -7,9 +7,7 @@ using log4net;
 using Cyteren.Validate;
 
 
-using de.cyteren.integration.uci.net.v21.client.events;
 using de.cyteren.integration.uci.net.v21.remoting.commons;
-using de.cyteren.integration.uci.net.v210.events;
 using de.cyteren.integration.uci.net.v210.events.interfaces;
 using de.cyteren.integration.uci.net.v210.remoting;
 using de.cyteren.integration.uci.net.v210.remoting.events.interfaces;
@@ -43,18 +41,15 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server {
 
 		
 		public void ReceiveConnectionState(bool connectionAvailable) {
-			ReceiveConnectionStateDlg caller = new ReceiveConnectionStateDlg(uciRemotingClient.ReceiveConnectionState);
-			InvokeInOrder(delegate { caller(connectionAvailable); });
+			InvokeInOrder(delegate { uciRemotingClient.ReceiveConnectionState(connectionAvailable); });
 		}
 
 		public void ReceiveCallState(IDictionary<string, object> callProperties) {
-			ReceiveCallStateDlg caller = new ReceiveCallStateDlg(uciRemotingClient.ReceiveCallState);
-			InvokeInOrder(delegate { caller(callProperties); });
+			InvokeInOrder(delegate { uciRemotingClient.ReceiveCallState(callProperties); });
 		}
 
 		public void ReceiveFaxState(IDictionary<string, object> faxProperties) {
-			ReceiveFaxStateDlg caller = new ReceiveFaxStateDlg(uciRemotingClient.ReceiveFaxState);
-			InvokeInOrder(delegate { caller(faxProperties); });
+			InvokeInOrder(delegate { uciRemotingClient.ReceiveFaxState(faxProperties); });
 		}
 
 		/// <summary>

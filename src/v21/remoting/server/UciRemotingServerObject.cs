@@ -22,8 +22,7 @@ namespace de.cyteren.integration.uci.net.v21.remoting.server
 		/// </summary>
 		public UciRemotingServerObject()
 		{
-			UciRemoting21Service service = UciRemoting21Service.Instance;
-			uciRemotingServer = service.UciRemotingServer;
+			uciRemotingServer = UciRemoting21Service.Instance.UciRemotingServer;
 		}
 
 		/// <summary>
