@@ -86,14 +86,14 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server {
 				BinaryServerFormatterSinkProvider serverSinkProvider = new BinaryServerFormatterSinkProvider();
 				serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
 			
-				SecurityIdentifier sidAllUsers = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
-				NTAccount accountAllUsers = (NTAccount) sidAllUsers.Translate(typeof(NTAccount));			
+				SecurityIdentifier sidAuthenticatedUser = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
+				NTAccount accountAuthenticatedUser = (NTAccount) sidAuthenticatedUser.Translate(typeof(NTAccount));			
 				
 				Hashtable properties = new Hashtable();
 				properties["name"] = UciServerConstants.ChannelGuidToClient;
 				properties["portName"] = UciServerConstants.IpcPortToClient;
 				properties["secure"] = true;
-				properties["authorizedGroup"] = accountAllUsers.Value;
+				properties["authorizedGroup"] = accountAuthenticatedUser.Value;
 				properties["exclusiveAddressUse"] = false;
 				
 				IpcChannel ipcChannel = new IpcChannel(properties,clientSinkProvider,serverSinkProvider);
@@ -114,14 +114,14 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server {
 				BinaryServerFormatterSinkProvider serverSinkProvider = new BinaryServerFormatterSinkProvider();
 				serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
 			
-				SecurityIdentifier sidAllUsers = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
-				NTAccount accountAllUsers = (NTAccount) sidAllUsers.Translate(typeof(NTAccount));			
+				SecurityIdentifier sidAuthenticatedUser = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
+				NTAccount accountAuthenticatedUser = (NTAccount) sidAuthenticatedUser.Translate(typeof(NTAccount));			
 				
 				Hashtable properties = new Hashtable();
 				properties["name"] = UciServerConstants.ChannelGuidToTsp;
 				properties["portName"] = UciServerConstants.IpcPortToTsp;
 				properties["secure"] = true;
-				properties["authorizedGroup"] = accountAllUsers.Value;
+				properties["authorizedGroup"] = accountAuthenticatedUser.Value;
 				properties["exclusiveAddressUse"] = false;
 				
 				IpcChannel ipcChannel = new IpcChannel(properties, clientSinkProvider, serverSinkProvider);
