@@ -27,17 +27,17 @@ namespace de.cyteren.integration.uci.net.v20.remoting.server
         /// <param name="connectionAvailable">true if the service is available</param>
         public void ReceiveConnectionState(bool connectionAvailable)
         {
-            ((UciClientConnection)uciClient).ReceiveServiceState(connectionAvailable);
+            uciClient.ReceiveServiceState(connectionAvailable);
         }
 
         public void ReceiveCallState(IDictionary<string, object> callProperties)
         {
-            ((UciClientCommunicationCall)uciClient).ReceiveCallState(callProperties);
+            uciClient.ReceiveCallState(callProperties);
         }
 
         public void ReceiveFaxState(IDictionary<string, object> faxProperties)
         {
-            ((UciClientCommunicationFax)uciClient).ReceiveFaxState(faxProperties);
+            uciClient.ReceiveFaxState(faxProperties);
         }
     }
 }
